@@ -39,7 +39,7 @@ namespace DiggUpdate
 		
 		private string latestStoryTitle = "";
 		private string latestStoryTitleFriends = "";
-		private string programName = "DiggUpdate 2.5.1";
+		public string programName = "DiggUpdate 2.5.1";
 		private string hpfeedUrl="http://www.digg.com/rss/index.xml";
 		private string friendsfeedUrlPre="http://www.digg.com/friends/";
 		private string friendsfeedUrlPost="/submitted.xml";
@@ -128,7 +128,7 @@ namespace DiggUpdate
 			}
 
 			// The path is relative to the working directory, like the images check above.
-			System.Drawing.Icon newIcon = new System.Drawing.Icon("images\\diggoff.ico");
+			System.Drawing.Icon newIcon = new System.Drawing.Icon("images/diggoff.ico");
 			notifyIcon1.Icon = newIcon;
 
 			mainMenu = new duMenu(isWindowsXP2000,homePageFeed,friendsFeed,this,ref programConfiguration,programName);
@@ -148,6 +148,13 @@ namespace DiggUpdate
 			this.initialized=true;
 		}
 		
+		[STAThread]
+		static void Main() 
+		{
+			controllerWindow controller = new controllerWindow();
+			if (controller.initialized) Application.Run();
+		}
+
 		private bool imagesDirExists() {
 			return System.IO.Directory.Exists("./images");
 		}
@@ -216,7 +223,7 @@ namespace DiggUpdate
 				try {
 					//first store the images from digg front page stories 
 					//
-					hpimages[i] = (Bitmap)Bitmap.FromStream(wc.OpenRead(this.homePageFeed.rsselList[i].submitterImg));
+					hpimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.homePageFeed.rsselList[i].submitterImg)));
 				} catch (Exception xcep) {
 					// A failed avatar download leaves a null entry in the image array.
 					xcep.ToString();
@@ -232,7 +239,7 @@ namespace DiggUpdate
 			if (friendsFeed != null) {
 				for (int i=0; i < nfrs; i++) {
 					WebClient wc = new WebClient();
-					frimages[i] = (Bitmap)Bitmap.FromStream(wc.OpenRead(this.friendsFeed.rsselList[i].submitterImg));
+					frimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.friendsFeed.rsselList[i].submitterImg)));
 				}
 			}
 			//
@@ -329,7 +336,7 @@ namespace DiggUpdate
 				try {
 					//first store the images from digg front page stories 
 					//
-					hpimages[i] = (Bitmap)Bitmap.FromStream(wc.OpenRead(this.homePageFeed.rsselList[i].submitterImg));
+					hpimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.homePageFeed.rsselList[i].submitterImg)));
 				} catch (Exception xcep) {
 					xcep.ToString();
 				}
@@ -340,7 +347,7 @@ namespace DiggUpdate
 			if (friendsFeed != null) {
 				for (int i=0; i < nfrs; i++) {
 					WebClient wc = new WebClient();
-					frimages[i] = (Bitmap)Bitmap.FromStream(wc.OpenRead(this.friendsFeed.rsselList[i].submitterImg));
+					frimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.friendsFeed.rsselList[i].submitterImg)));
 				}
 			}
 			//
