@@ -89,16 +89,16 @@ namespace DiggUpdate
 			// highlights and text never pile up.
 			mainWindowBitmapBackup=(Bitmap) mainWindowBitmap.Clone();
 			
-			sideIconYellow=(Bitmap) Bitmap.FromFile("images\\sideIconOn.png");
-			sideIconYellowOff=(Bitmap) Bitmap.FromFile("images\\sideIconOff.png");
-			sideIconFrYellow=(Bitmap) Bitmap.FromFile("images\\sideIconFriendOn.png");
-			sideIconFrYellowOff=(Bitmap) Bitmap.FromFile("images\\sideIconFriendOff.png");
-			sideMenuAbout=(Bitmap) Bitmap.FromFile("images\\menu_about.png");
-			sideMenuPref=(Bitmap) Bitmap.FromFile("images\\menu_pref.png");
-			sideMenuQuit=(Bitmap) Bitmap.FromFile("images\\menu_quit.png");
-			sideMenuQuit2=(Bitmap) Bitmap.FromFile("images\\menu_quit2.png");
-			sidePause=(Bitmap) Bitmap.FromFile("images\\menu_Pause.png");
-			sidePlay=(Bitmap) Bitmap.FromFile("images\\menu_Play.png");
+			sideIconYellow=(Bitmap) Bitmap.FromFile("images/sideIconOn.png");
+			sideIconYellowOff=(Bitmap) Bitmap.FromFile("images/sideIconOff.png");
+			sideIconFrYellow=(Bitmap) Bitmap.FromFile("images/sideIconFriendOn.png");
+			sideIconFrYellowOff=(Bitmap) Bitmap.FromFile("images/sideIconFriendOff.png");
+			sideMenuAbout=(Bitmap) Bitmap.FromFile("images/menu_about.png");
+			sideMenuPref=(Bitmap) Bitmap.FromFile("images/menu_pref.png");
+			sideMenuQuit=(Bitmap) Bitmap.FromFile("images/menu_quit.png");
+			sideMenuQuit2=(Bitmap) Bitmap.FromFile("images/menu_quit2.png");
+			sidePause=(Bitmap) Bitmap.FromFile("images/menu_Pause.png");
+			sidePlay=(Bitmap) Bitmap.FromFile("images/menu_Play.png");
 			
 			if (mode==0)
 			{
@@ -153,15 +153,15 @@ namespace DiggUpdate
 			
 			if (winMode==0)
 			{
-				mh=(Bitmap) Bitmap.FromFile("images\\menuHeader.png");
-				mb=(Bitmap) Bitmap.FromFile("images\\menuBody.png");
-				mt=(Bitmap) Bitmap.FromFile("images\\menuTrailer.png");
+				mh=(Bitmap) Bitmap.FromFile("images/menuHeader.png");
+				mb=(Bitmap) Bitmap.FromFile("images/menuBody.png");
+				mt=(Bitmap) Bitmap.FromFile("images/menuTrailer.png");
 			}
 			else
 			{
-				mh=(Bitmap) Bitmap.FromFile("images\\menuHeaderShadow.png");
-				mb=(Bitmap) Bitmap.FromFile("images\\menuBodyShadow.png");
-				mt=(Bitmap) Bitmap.FromFile("images\\menuTrailerShadow.png");
+				mh=(Bitmap) Bitmap.FromFile("images/menuHeaderShadow.png");
+				mb=(Bitmap) Bitmap.FromFile("images/menuBodyShadow.png");
+				mt=(Bitmap) Bitmap.FromFile("images/menuTrailerShadow.png");
 			}
 			
 			// The width comes from the header image, so the body and trailer images are assumed to

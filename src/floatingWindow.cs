@@ -44,21 +44,21 @@ namespace DiggUpdate
 				// is shifted by these offsets.
 				deltax=-35;
 				deltay=-17;
-				mainWindowBitmap=(Bitmap)Image.FromFile("images\\diggwindowTns.png");
+				mainWindowBitmap=(Bitmap)Image.FromFile("images/diggwindowTns.png");
 			}else{
-				mainWindowBitmap=(Bitmap)Image.FromFile("images\\diggwindowT.png");
+				mainWindowBitmap=(Bitmap)Image.FromFile("images/diggwindowT.png");
 			}
 			mainWindowBitmapBackup=(Bitmap)mainWindowBitmap.Clone();
-			gorightOff=(Bitmap)Image.FromFile("images\\go-next-off.png");
-			gorightOn=(Bitmap)Image.FromFile("images\\go-next.png");
-			gorightHigh=(Bitmap)Image.FromFile("images\\go-next-high.png");
+			gorightOff=(Bitmap)Image.FromFile("images/go-next-off.png");
+			gorightOn=(Bitmap)Image.FromFile("images/go-next.png");
+			gorightHigh=(Bitmap)Image.FromFile("images/go-next-high.png");
 			goleftOff=(Bitmap)gorightOff.Clone();goleftOff.RotateFlip(RotateFlipType.RotateNoneFlipX);
 			goleftOn=(Bitmap)gorightOn.Clone();goleftOn.RotateFlip(RotateFlipType.RotateNoneFlipX);
 			goleftHigh=(Bitmap)gorightHigh.Clone();goleftHigh.RotateFlip(RotateFlipType.RotateNoneFlipX);
-			close=(Bitmap)Image.FromFile("images\\close.png");
-			closeHigh=(Bitmap)Image.FromFile("images\\close-high.png");
-			diggitHigh=(Bitmap)Image.FromFile("images\\diggit.png");
-			greenBox=(Bitmap)Image.FromFile("images\\DiggBoxGreen.png");
+			close=(Bitmap)Image.FromFile("images/close.png");
+			closeHigh=(Bitmap)Image.FromFile("images/close-high.png");
+			diggitHigh=(Bitmap)Image.FromFile("images/diggit.png");
+			greenBox=(Bitmap)Image.FromFile("images/DiggBoxGreen.png");
 			// A null image array leaves nickImages null, and drawing then shows no submitter
 			// pictures.
 			if(imgarr!=null){

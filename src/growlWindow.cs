@@ -51,13 +51,13 @@ namespace DiggUpdate
 				// draws at the bare coordinates.
 				deltax = 0;
 				deltay = 0;
-				mainWindowBitmap = (Bitmap)Bitmap.FromFile("images\\growl.png");
-				growlHigh = (Bitmap)Bitmap.FromFile("images\\growlHigh.png");
+				mainWindowBitmap = (Bitmap)Bitmap.FromFile("images/growl.png");
+				growlHigh = (Bitmap)Bitmap.FromFile("images/growlHigh.png");
 			}
 			else
 			{
-				mainWindowBitmap= (Bitmap)Bitmap.FromFile("images\\growlShadow.png");
-				growlHigh = (Bitmap)Bitmap.FromFile("images\\growlShadowHigh.png");
+				mainWindowBitmap= (Bitmap)Bitmap.FromFile("images/growlShadow.png");
+				growlHigh = (Bitmap)Bitmap.FromFile("images/growlShadowHigh.png");
 			}
 			// Kept untouched so render can start each time from a clean background instead of
 			// drawing new text over old text.

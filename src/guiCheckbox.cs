@@ -30,8 +30,8 @@ namespace DiggUpdate
 			xs = ucx;
 			ys = ucy;
 
-			checkedCheckbox = (Bitmap)Bitmap.FromFile("images\\checkedCheckbox.png");
-			uncheckedCheckbox = (Bitmap)Bitmap.FromFile("images\\uncheckedCheckbox.png");
+			checkedCheckbox = (Bitmap)Bitmap.FromFile("images/checkedCheckbox.png");
+			uncheckedCheckbox = (Bitmap)Bitmap.FromFile("images/uncheckedCheckbox.png");
 
 			controlBm = (Bitmap)checkedCheckbox.Clone();
 			parentBitmap = (Bitmap)parbit.Clone();

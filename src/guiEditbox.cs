@@ -33,13 +33,13 @@ namespace DiggUpdate
 
 			if (!islarge)
 			{
-				editboxNofocus = (Bitmap)Bitmap.FromFile("images\\editboxNofocus.png");
-				editboxFocus = (Bitmap)Bitmap.FromFile("images\\editboxFocus.png");
+				editboxNofocus = (Bitmap)Bitmap.FromFile("images/editboxNofocus.png");
+				editboxFocus = (Bitmap)Bitmap.FromFile("images/editboxFocus.png");
 			}
 			else
 			{
-				editboxNofocus = (Bitmap)Bitmap.FromFile("images\\editboxLargeNofocus.png");
-				editboxFocus = (Bitmap)Bitmap.FromFile("images\\editboxLargeFocus.png");
+				editboxNofocus = (Bitmap)Bitmap.FromFile("images/editboxLargeNofocus.png");
+				editboxFocus = (Bitmap)Bitmap.FromFile("images/editboxLargeFocus.png");
 			}
 
 

@@ -45,8 +45,8 @@ namespace DiggUpdate
 			ys3 = ucy3;
 			ys4 = ucy4;
 			
-			checkedOption = (Bitmap)Bitmap.FromFile("images\\checkedOption.png");
-			uncheckedOption = (Bitmap)Bitmap.FromFile("images\\uncheckedOption.png");
+			checkedOption = (Bitmap)Bitmap.FromFile("images/checkedOption.png");
+			uncheckedOption = (Bitmap)Bitmap.FromFile("images/uncheckedOption.png");
 
 			controlBm = (Bitmap)checkedOption.Clone();
 			parentBitmap = (Bitmap)parbit.Clone();

@@ -33,8 +33,8 @@ namespace DiggUpdate
 			poz = (int)(sliderPos*1.54f);
 			sldrpoz = sliderPos;
 
-			sliderBar = (Bitmap)Bitmap.FromFile("images\\sliderBar.png");
-			sliderPomel = (Bitmap)Bitmap.FromFile("images\\sliderPomel.png");
+			sliderBar = (Bitmap)Bitmap.FromFile("images/sliderBar.png");
+			sliderPomel = (Bitmap)Bitmap.FromFile("images/sliderPomel.png");
 
 			// Only its 172x17 size is used, as the hit area.
 			controlBm = new Bitmap(172,17);

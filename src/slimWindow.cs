@@ -56,18 +56,18 @@ namespace DiggUpdate
 			}
 
 			if (wmode == 0)
-				mainWindowBitmap = (Bitmap)Image.FromFile("images\\slimWindowns.png");
+				mainWindowBitmap = (Bitmap)Image.FromFile("images/slimWindowns.png");
 			else
-				mainWindowBitmap = (Bitmap)Image.FromFile("images\\slimWindow.png");
+				mainWindowBitmap = (Bitmap)Image.FromFile("images/slimWindow.png");
 			mainWindowBitmapBackup = (Bitmap)mainWindowBitmap.Clone();
             if (nickImg != null)
             {
                 bmNickImage = (Bitmap)nickImg.GetThumbnailImage(18, 18, null, IntPtr.Zero);
             }
 
-			duggNormal = (Bitmap)Image.FromFile("images\\smallDiggIcon.png");
-			duggByFriend = (Bitmap)Image.FromFile("images\\smallDiggFriendIcon.png");
-			winClose = (Bitmap)Image.FromFile("images\\slimClose.png");
+			duggNormal = (Bitmap)Image.FromFile("images/smallDiggIcon.png");
+			duggByFriend = (Bitmap)Image.FromFile("images/smallDiggFriendIcon.png");
+			winClose = (Bitmap)Image.FromFile("images/slimClose.png");
 
 			windelay = delay;
 			winh = hy;
