@@ -277,7 +277,7 @@ namespace DiggUpdate {
 			if(choosePressed) {
 				// Runs only after a press that started on the choose button; the release point
 				// itself is not checked.
-				progConf.duWintype = Convert.ToInt32(gcArray[0].getValue(),10);
+				progConf.duWintype = progConf.shadowWintype = Convert.ToInt32(gcArray[0].getValue(),10);
 				this.Hide();
 				this.Dispose();
 			}
