@@ -12,6 +12,17 @@ using DiggUpdate;
 namespace DiggUpdate.Tests
 {
 	/// <summary>
+	/// Stops the feed stand-in once the tests that use it are done.
+	/// </summary>
+	public class feedServer : IDisposable
+	{
+		public void Dispose()
+		{
+			harness.stopServer();
+		}
+	}
+
+	/// <summary>
 	/// Starts the program's parts the way controllerWindow does: config.xml in the working folder,
 	/// the feed stand-in reached through the proxy setting, events raised on the real forms.
 	/// </summary>
@@ -42,12 +53,18 @@ namespace DiggUpdate.Tests
 			server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "feedserver.py") + "\" " + port + " \"" + feedCopy + "\"") { UseShellExecute = false, RedirectStandardError = true });
 			server.ErrorDataReceived += (s, e) => { };
 			server.BeginErrorReadLine();
-			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch (Exception) { } };
 			for (int i = 0; i < 100; i++)
 			{
 				try { new TcpClient("127.0.0.1", port).Close(); return; }
 				catch (SocketException) { System.Threading.Thread.Sleep(100); }
 			}
+		}
+
+		public static void stopServer()
+		{
+			if (server != null) server.Kill();
+			File.Delete(feedCopy);
+			server = null;
 		}
 
 		/// <summary>

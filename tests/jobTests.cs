@@ -11,7 +11,7 @@ namespace DiggUpdate.Tests
 	/// <summary>
 	/// One test a job of the program, each through the classes as controllerWindow joins them.
 	/// </summary>
-	public class jobTests
+	public class jobTests : IClassFixture<feedServer>
 	{
 		static readonly int newMarker = Color.FromArgb(240, 192, 0).ToArgb();
 		static readonly int seenMarker = Color.FromArgb(200, 200, 200).ToArgb();
