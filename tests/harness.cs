@@ -48,7 +48,6 @@ namespace DiggUpdate.Tests
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "stubs", "feedserver.py"))) dir = Path.GetDirectoryName(dir);
 			feedOriginal = Path.Combine(dir, "stubs", "feed.json");
-			File.Copy(feedOriginal, feedCopy, true);
 			port = freePort();
 			server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "feedserver.py") + "\" " + port + " \"" + feedCopy + "\"") { UseShellExecute = false, RedirectStandardError = true });
 			server.ErrorDataReceived += (s, e) => { };
