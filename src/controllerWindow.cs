@@ -84,8 +84,9 @@ namespace DiggUpdate
 				return;
 			}
 				
-			// Only the first duNumfpstories items are kept. The fetched feed must hold at least
-			// that many items.
+			// Only the first duNumfpstories items are kept. A feed with fewer items lowers the count
+			// for this run, so every list that reads the count stays inside the feed.
+			if (dummyFeed.rsselList.Length < programConfiguration.duNumfpstories) programConfiguration.duNumfpstories = dummyFeed.rsselList.Length;
 			this.homePageFeed.rsselList = new rssElement[programConfiguration.duNumfpstories];
 			for(int i=0;i<programConfiguration.duNumfpstories;i++)
 			{
@@ -103,12 +104,16 @@ namespace DiggUpdate
 				int loadresult2 = fdiggrssp.parseFeed(fFeedUrl,ref friendsFeed,programConfiguration);
 				if (loadresult2 == 1) {
 					friendsFeed = null;
-				} else {
-					// The friends title marker is set only when the friends feed loaded. A failed
-					// load leaves friendsFeed null for the rest of the run.
+				} else if (friendsFeed.rsselList.Length > 0) {
+					// The friends title marker is set only when the friends feed loaded with a story.
+					// A failed load leaves friendsFeed null for the rest of the run.
 					latestStoryTitleFriends = friendsFeed.rsselList[0].title;
 				}
 			}
+			// As for the front page, fewer friends' stories than asked for (none when the feed is
+			// not loaded) lower the friends' count for this run.
+			int friendStories = (friendsFeed == null ? 0 : friendsFeed.rsselList.Length);
+			if (friendStories < programConfiguration.duNumFriendstories) programConfiguration.duNumFriendstories = friendStories;
 			
 			//make sure we have an images directory
 			
@@ -239,7 +244,11 @@ namespace DiggUpdate
 			if (friendsFeed != null) {
 				for (int i=0; i < nfrs; i++) {
 					WebClient wc = new WebClient();
-					frimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.friendsFeed.rsselList[i].submitterImg)));
+					try {
+						frimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.friendsFeed.rsselList[i].submitterImg)));
+					} catch (Exception xcep) {
+						xcep.ToString();
+					}
 				}
 			}
 			//
@@ -254,7 +263,7 @@ namespace DiggUpdate
 				ntot += nfrs;
 			}
 			
-			if (programConfiguration.duDisplayhpstories == false && programConfiguration.duDisplayfrienddiggs == false) {
+			if ((programConfiguration.duDisplayhpstories == false && programConfiguration.duDisplayfrienddiggs == false) || ntot == 0) {
 				return;
 			}
 
@@ -347,7 +356,11 @@ namespace DiggUpdate
 			if (friendsFeed != null) {
 				for (int i=0; i < nfrs; i++) {
 					WebClient wc = new WebClient();
-					frimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.friendsFeed.rsselList[i].submitterImg)));
+					try {
+						frimages[i] = (Bitmap)Bitmap.FromStream(new System.IO.MemoryStream(wc.DownloadData(this.friendsFeed.rsselList[i].submitterImg)));
+					} catch (Exception xcep) {
+						xcep.ToString();
+					}
 				}
 			}
 			//
@@ -512,7 +525,7 @@ namespace DiggUpdate
 			//---
 			//friend story updates.
 			//check the newly-fetched rss story list with the one we have here.
-			if (this.friendsFeed != null && frTempfeed != null && frTempfeed.rsselList != null) {
+			if (this.friendsFeed != null && frTempfeed != null && frTempfeed.rsselList != null && frTempfeed.rsselList.Length > 0) {
 				if (this.latestStoryTitleFriends != frTempfeed.rsselList[0].title) {
 					isupdated = true;
 					int cnt = 0; //count stories till we see the one we know.
@@ -674,9 +687,8 @@ namespace DiggUpdate
 			System.Xml.XmlDocument doc;
 			WebClient wc = new WebClient();
 			try {
-				// Bytes are decoded with the system's default ANSI code page, not the encoding
-				// declared in the feed.
-				string lString = System.Text.Encoding.Default.GetString(wc.DownloadData(feedUrl));
+				// Bytes are decoded as UTF-8, the encoding the site's feeds declare.
+				string lString = System.Text.Encoding.UTF8.GetString(wc.DownloadData(feedUrl));
 				doc = new System.Xml.XmlDocument();
 				// A null resolver stops LoadXml from fetching external DTDs or entities.
 				doc.XmlResolver = null;

@@ -175,6 +175,7 @@ namespace DiggUpdate
 				this.putBitmap(mb,0,mh.Height+(4*i),this.mainWindowBitmap);
 			}
 			this.putBitmap(mt,0,mh.Height+(4*this.totalrows),this.mainWindowBitmap);
+			mh.Dispose(); mb.Dispose(); mt.Dispose();
 		}
 		
 		/// <summary>
@@ -231,7 +232,8 @@ namespace DiggUpdate
 		public void render()
 		{
 			// Start again from the clean background every time. Without this, earlier highlights
-			// would stay visible.
+			// would stay visible. The last frame is let go; the new one replaces it below.
+			this.mainWindowBitmap.Dispose();
 			this.mainWindowBitmap=(Bitmap) mainWindowBitmapBackup.Clone();
 			
 			int textColumn=16+deltax;
@@ -465,7 +467,7 @@ namespace DiggUpdate
 			else
 				this.putBitmapAlpha(sideMenuQuit,17+deltax,1+startmenu+stepmenu+stepmenu,this.mainWindowBitmap);
 			
-			drawBrush.Dispose();
+			drawBrush.Dispose(); drawBrush_gray.Dispose(); drawBrush_lightgray.Dispose(); drawFont.Dispose(); drawFont_small.Dispose();
 			g.Dispose();
 			
 			// Mode 1 has no normal painting, so the finished frame has to be pushed again with
@@ -566,14 +568,14 @@ namespace DiggUpdate
 			
 			// The hover bands are computed here separately from render, so any layout change has
 			// to be made in both places.
-			int startmenu=this.totalrows*4+30+deltay*2;
-			int stepmenu=14;
+			int startmenu=this.totalrows*4+22+deltay*2;
+			int stepmenu=16;
 			
 			int tr=0;
 			int tr2=0;
 			
 			if (progConf.duDisplayhpstories) tr=this.progConf.duNumfpstories;
-			if (progConf.duDisplayfrienddiggs) tr2=this.progConf.duNumFriendstories;
+			if (progConf.duDisplayfrienddiggs && progConf.duUsername.Length>0) tr2=this.progConf.duNumFriendstories;
 			
 			int tstories=tr+tr2;
 			
@@ -605,8 +607,9 @@ namespace DiggUpdate
 			for (int i=0;i<tstories;i++)
 			{
 				// Only the 12-px title line of a story responds to hover. Its description line
-				// does not.
-				if (mx>=startstories+stepstories*i && mx<startstories+stepstories*i+12)
+				// does not. Friend stories sit 8 px lower, below the front-page block's gap.
+				int gap=(progConf.duDisplayhpstories && i>=tr)?8:0;
+				if (mx>=startstories+stepstories*i+gap && mx<startstories+stepstories*i+gap+12)
 				{
 					this.itemsel=i;
 					this.render();

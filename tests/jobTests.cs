@@ -22,7 +22,7 @@ namespace DiggUpdate.Tests
 			return ((rssFeed)harness.get(c, "homePageFeed")).rsselList;
 		}
 
-		// The menu's hover bands, as duMenu_MouseMove computes them in mode 0.
+		// The menu's rows as render draws them in mode 0; a click anywhere in a row's band takes it.
 		static void menuClick(controllerWindow c, int y)
 		{
 			harness.mouse(c.mainMenu, "duMenu_MouseMove", 100, y);
@@ -31,7 +31,7 @@ namespace DiggUpdate.Tests
 
 		static int menuEntry(int stories, int entry)
 		{
-			return 4 * (8 + stories * 8) + 30 + 14 * entry + 2;
+			return 4 * (8 + stories * 8) + 22 + 16 * entry + 2;
 		}
 
 		[Fact]
@@ -289,6 +289,50 @@ namespace DiggUpdate.Tests
 				Assert.Equal(newMarker, bm.GetPixel(20, 90).ToArgb());
 				for (int j = 0; j < 3; j++)
 					Assert.Equal(friendMarker, bm.GetPixel(20, 2 * 30 + 8 + 60 + j * 30).ToArgb());
+			}
+			finally { harness.stop(c); }
+		}
+
+		[Fact]
+		public void countsFollowWhatTheFeedsHold()
+		{
+			// More front-page stories asked for than the feed holds.
+			controllerWindow c = harness.start(20, 3, 0, true, false, "");
+			try { Assert.Equal(harness.feedTitles(null), stories(c).Select(r => r.title)); }
+			finally { harness.stop(c); }
+			// No username: no friends' feed, for the classic window and for the menu's rows.
+			c = harness.start(2, 3, 1, true, true, "");
+			try
+			{
+				Assert.Equal(2, ((rssFeed)harness.get(c.splash, "diggFeed")).rsselList.Length);
+				menuClick(c, 56 + 2 * 30);
+				Assert.Equal(-1, harness.get(c.mainMenu, "itemsel"));
+			}
+			finally { harness.stop(c); }
+			// Only the friends' section, and no friends' feed: no classic window to show.
+			c = harness.start(2, 3, 1, false, true, "");
+			try { Assert.Null(c.splash); }
+			finally { harness.stop(c); }
+			// A user the site doesn't know: the friends' feed fails, the slim bars show the front page.
+			c = harness.start(2, 3, 2, true, true, "nobody");
+			try { Assert.Equal(2, c.sWin.Length); }
+			finally { harness.stop(c); }
+			// jay's one friend submitted 3 stories, fewer than the 5 asked for.
+			c = harness.start(2, 5, 1, true, true, "jay");
+			try
+			{
+				Assert.Equal(3, c.programConfiguration.duNumFriendstories);
+				Assert.Equal(5, ((rssFeed)harness.get(c.splash, "diggFeed")).rsselList.Length);
+			}
+			finally { harness.stop(c); }
+			// dan has no friends, so his friends' feed is empty, at the start and at a refresh.
+			c = harness.start(2, 3, 0, true, true, "dan");
+			try
+			{
+				Assert.True(c.initialized);
+				harness.addTopStory("A story while dan has no friends", "kevin");
+				harness.tick(c, "mainTimer_Tick");
+				Assert.Equal("A story while dan has no friends", stories(c)[0].title);
 			}
 			finally { harness.stop(c); }
 		}
