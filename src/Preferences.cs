@@ -102,6 +102,8 @@ namespace DiggUpdate {
 				components.Dispose();
 			}
 			base.Dispose( disposing );
+			// The images are let go with the window, which frees their files too.
+			if(disposing) { mainWindowBitmap.Dispose(); mainWindowBitmapBackup.Dispose(); xbutton.Dispose(); }
 		}
 
 		private void render() {
@@ -307,6 +309,9 @@ namespace DiggUpdate {
 				this.Dispose();
 				return;
 			}
+			// A press on the button that was released elsewhere does not carry over to a later
+			// release.
+			closePressed=false;
 			
 			int a;
 			eveent emptye;
@@ -330,13 +335,14 @@ namespace DiggUpdate {
 		}
 
 		/// <summary>
-		/// Edit box values pass through Convert.ToInt32 unchecked, so an empty or non-numeric field
-		/// throws here.
+		/// An emptied number field reads as 0, which the clamps below raise where a value is
+		/// needed; a fade speed that is not a number reads as 0 too.
 		/// </summary>
 		private void saveConf() {
-			int a = Convert.ToInt32(gcArray[5].getValue());
-			int b = Convert.ToInt32(gcArray[6].getValue());
-			int c = Convert.ToInt32(gcArray[7].getValue());
+			int a,b,c;
+			int.TryParse(gcArray[5].getValue(),out a);
+			int.TryParse(gcArray[6].getValue(),out b);
+			int.TryParse(gcArray[7].getValue(),out c);
 
 			int d = Convert.ToInt32(gcArray[2].getValue());
 			int e = Convert.ToInt32(gcArray[3].getValue());
@@ -351,7 +357,9 @@ namespace DiggUpdate {
 
 			string dbl = gcArray[10].getValue();
 			dbl = dbl.Replace(',','.');
-			float fps = (float) Convert.ToDouble(dbl,System.Globalization.CultureInfo.InvariantCulture);
+			double fpsd;
+			double.TryParse(dbl,System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out fpsd);
+			float fps = (float) fpsd;
 			
 			// When a section is enabled its story count is at least 1. The refresh time is always
 			// at least 1, so a 0 entry becomes 1.

@@ -131,7 +131,8 @@ namespace DiggUpdate
 				title=title.Substring(0,46)+"...";
 			}
 			// Each redraw starts from the clean backup, so earlier hover underlines and arrow
-			// images do not build up.
+			// images do not build up. The last frame is let go; callers show the new one.
+			mainWindowBitmap.Dispose();
 			mainWindowBitmap=(Bitmap)mainWindowBitmapBackup.Clone();
 			
 			Graphics g=Graphics.FromImage(mainWindowBitmap);
@@ -201,6 +202,7 @@ namespace DiggUpdate
 			
 			g.DrawString(diggCount.ToString(),bsdum,s2,rf2,sf);
 			s.Dispose();s2.Dispose();s3.Dispose();g.Dispose();
+			f.Dispose();fa.Dispose();f2.Dispose();f4.Dispose();f3.Dispose();f4b.Dispose();bsdum.Dispose();fdz.Dispose();fds.Dispose();sf.Dispose();
 			// id is 1-based, so story id uses thumbnail id-1. This runs after g is disposed
 			// because putBitmap writes pixels directly.
 			if((nickImages!=null) && (nickImages[id-1]!=null)){
@@ -374,8 +376,8 @@ namespace DiggUpdate
 		void floatingWindow_MouseMove_1(object sender, MouseEventArgs e)
 		{
 			// Hover effects are ignored while either animation runs, so the window is not redrawn
-			// mid-move.
-			if(timer1.Enabled||timer2.Enabled){
+			// mid-move, and before a feed is loaded, since the arrows read it.
+			if(timer1.Enabled||timer2.Enabled||currStory<0){
 				return;
 			}
 			bool a=false,b=false,c=false,d=false;
@@ -432,6 +434,8 @@ namespace DiggUpdate
 				//go left
 				if(currStory>0){
 					putBitmap(goleftHigh,172+deltax,20+deltay);
+				}else{
+					putBitmap(goleftOff,172+deltax,20+deltay);
 				}
 			}else{
 				if(currStory>0){
@@ -488,21 +492,21 @@ namespace DiggUpdate
 			if(e.Button==MouseButtons.Left){
 				string x;
 				if((e.X>=100+deltax)&&(e.X<534+deltax)&&
-				   (e.Y>=40+deltay)&&(e.Y<60+deltay)){
+				   (e.Y>=40+deltay)&&(e.Y<60+deltay)&&currStory>=0){
 					//Title
 					x=diggFeed.rsselList[currStory].link;
 					openWebLink(x);
 				}
 				string x2;
 				if((e.X>=121+deltax)&&(e.X<206+deltax)&&
-				   (e.Y>=134+deltay)&&(e.Y<148+deltay)){
+				   (e.Y>=134+deltay)&&(e.Y<148+deltay)&&currStory>=0){
 					//comments
 					x2=diggFeed.rsselList[currStory].link;
 					openWebLink(x2);
 				}
 				string x3;
 				if((e.X>=210+deltax)&&(e.X<270+deltax)&&
-				   (e.Y>=134+deltay)&&(e.Y<148+deltay)){
+				   (e.Y>=134+deltay)&&(e.Y<148+deltay)&&currStory>=0){
 					//email
 					x3="mailto:?subject="+Uri.EscapeDataString(diggFeed.rsselList[currStory].title??"")+
 						"&body="+Uri.EscapeDataString(diggFeed.rsselList[currStory].link??"");
@@ -510,7 +514,7 @@ namespace DiggUpdate
 				}
 				string x4="";
 				if((e.X>=330+deltax)&&(e.X<416+deltax)&&
-				   (e.Y>=134+deltay)&&(e.Y<148+deltay)){
+				   (e.Y>=134+deltay)&&(e.Y<148+deltay)&&currStory>=0){
 					//category
 					x4=getCat(diggFeed.rsselList[currStory].link);
 					if(x4!="-"){
@@ -585,7 +589,7 @@ namespace DiggUpdate
 				}
 				int dox=42,doy=106;
 				if((e.X>=dox+deltax)&&(e.X<dox+51+deltax)&&
-				   (e.Y>=doy+deltay)&&(e.Y<doy+24+deltay)){
+				   (e.Y>=doy+deltay)&&(e.Y<doy+24+deltay)&&currStory>=0){
 					//diggit
 					string x5=diggFeed.rsselList[currStory].link;
 					openWebLink(x5);

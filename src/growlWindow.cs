@@ -143,6 +143,7 @@ namespace DiggUpdate
 			g1.DrawString(temp,fnt,br,42+deltax,6+deltay);
 			g1.DrawString(message,fnt2,br,descripRect);
 			g1.Dispose();
+			fnt.Dispose(); fnt2.Dispose(); br.Dispose();
 
 		}
 		
@@ -301,7 +302,11 @@ namespace DiggUpdate
                         this.Location = new Point(daxpos, daypos);
                         if (daxpos > Screen.PrimaryScreen.Bounds.Width)
 						{
+							// Off the screen: the window is done and goes with its images.
 							timer1.Stop();
+							this.Hide();
+							this.Dispose();
+							return;
 						}
 					}
 				}

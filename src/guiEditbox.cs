@@ -86,6 +86,7 @@ namespace DiggUpdate
 		{
 			if (mustRedraw)
 			{
+				controlBm.Dispose();
 				if (hasFocus)
 				{
 					// A fresh clone each redraw erases the previous text before the new text is
@@ -104,6 +105,8 @@ namespace DiggUpdate
 				SolidBrush br = new SolidBrush(Color.FromArgb(255,0,0,0));
 				g1.DrawString(curtxt,fnt,br,4,6);
 				g1.Dispose();
+				fnt.Dispose();
+				br.Dispose();
 				
 				putBitmapAlpha(controlBm,xs,ys,destbm,false,0,0);
 				mustRedraw = false;

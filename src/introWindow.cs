@@ -106,6 +106,11 @@ namespace DiggUpdate {
 				components.Dispose();
 			}
 			base.Dispose( disposing );
+			// The images are let go with the window, which frees their files too.
+			if(disposing) {
+				mainWindowBitmap.Dispose(); mainWindowBitmapBackup.Dispose(); chooseButton.Dispose();
+				nodiggwindow.Dispose(); classicdiggwindow.Dispose(); slimdiggwindow.Dispose(); growldiggwindow.Dispose();
+			}
 		}
 
 		
@@ -140,6 +145,7 @@ namespace DiggUpdate {
 			}
 
 			g.Dispose();
+			whiteBrush.Dispose();
 			if(winMode == 1) {
 				SelectBitmap(mainWindowBitmap,255);
 			} else {

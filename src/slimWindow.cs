@@ -125,7 +125,9 @@ namespace DiggUpdate
 		public void drawStory(string title, int diggcount, bool byfriend, bool underlineTitle, bool closeHigh)
 		{
 			// Every redraw starts from a fresh clone of the untouched background, so an underline
-			// or close highlight from the previous mouse move never stays on screen.
+			// or close highlight from the previous mouse move never stays on screen. The last frame
+			// is let go; callers show the new one.
+			mainWindowBitmap.Dispose();
 			mainWindowBitmap = (Bitmap)mainWindowBitmapBackup.Clone();
 			// Titles longer than 59 characters are cut to 59 and "..." is added, so a 70-character
 			// title is drawn as 62 characters.
@@ -166,6 +168,9 @@ namespace DiggUpdate
 			drawBrush2.Dispose();
 			bk.Dispose();
 			gr.Dispose();
+			ff.Dispose();
+			e1.Dispose();
+			str.Dispose();
 		}
 
 		/// <summary>

@@ -144,6 +144,9 @@ namespace DiggUpdate.Tests
 				harness.mouse(p, "Preferences_MouseDown", 305, 57);
 				harness.key(p, "Preferences_KeyPress", '\b');
 				harness.key(p, "Preferences_KeyPress", '0');
+				// An emptied field is saved as 0 (the friends' section is off, so no clamp).
+				harness.mouse(p, "Preferences_MouseDown", 305, 87);
+				harness.key(p, "Preferences_KeyPress", '\b');
 				harness.mouse(p, "Preferences_MouseDown", 160, 291);
 				harness.mouse(p, "Preferences_MouseDown", 140, 492);
 				foreach (char ch in "kevin") harness.key(p, "Preferences_KeyPress", ch);
@@ -154,6 +157,7 @@ namespace DiggUpdate.Tests
 				duConfiguration conf = c.programConfiguration;
 				Assert.Equal(1, conf.shadowRefreshtime);
 				Assert.Equal(1, conf.shadowNumfpstories);
+				Assert.Equal(0, conf.shadowNumFriendstories);
 				Assert.Equal(2, conf.shadowWintype);
 				Assert.Equal("kevin", conf.shadowUsername);
 				Assert.Equal(3, conf.duNumfpstories);
@@ -269,9 +273,11 @@ namespace DiggUpdate.Tests
 				for (int i = 0; i < 150; i++) harness.tick(g, "timer1_Tick");
 				Assert.Equal(x, harness.get(g, "daxpos"));
 				harness.tick(g, "growlWindow_MouseLeave");
-				for (int i = 0; i < 300; i++) harness.tick(g, "timer1_Tick");
-				Assert.False(((Timer)harness.get(g, "timer1")).Enabled);
+				Timer t = (Timer)harness.get(g, "timer1");
+				for (int i = 0; i < 300 && t.Enabled; i++) harness.tick(g, "timer1_Tick");
+				Assert.False(t.Enabled);
 				Assert.True((int)harness.get(g, "daxpos") > Screen.PrimaryScreen.Bounds.Width);
+				Assert.True(g.IsDisposed);
 			}
 			finally { harness.stop(c); }
 		}
