@@ -201,7 +201,7 @@ namespace DiggUpdate {
 			eveent emptye;
 			for(a=0;a<gcArray.Length;a++) {
 				emptye = new eveent();
-				emptye.typee = 2;
+				emptye.typee = eveent.msgtypeMouseMove;
 				emptye.mouseev = e;
 				gcArray[a].pumpMessage(emptye);
 			}
@@ -234,7 +234,7 @@ namespace DiggUpdate {
 			eveent emptye;
 			for(a=0;a<gcArray.Length;a++) {
 				emptye = new eveent();
-				emptye.typee = 1;
+				emptye.typee = eveent.msgtypeMouseClick;
 				emptye.mouseev = e;
 				gcArray[a].pumpMessage(emptye);
 				if(gcArray[a].hasFocus) {
@@ -284,7 +284,7 @@ namespace DiggUpdate {
 			eveent emptye;
 			for(a=0;a<gcArray.Length;a++) {
 				emptye = new eveent();
-				emptye.typee = 5;
+				emptye.typee = eveent.msgtypeKeypress;
 				emptye.keyeev = e;
 				gcArray[a].pumpMessage(emptye);
 			}
@@ -317,7 +317,7 @@ namespace DiggUpdate {
 			eveent emptye;
 			for(a=0;a<gcArray.Length;a++) {
 				emptye = new eveent();
-				emptye.typee = 3;
+				emptye.typee = eveent.msgtypeMouseUp;
 				emptye.mouseev = e;
 				gcArray[a].pumpMessage(emptye);
 			}

@@ -738,7 +738,7 @@ namespace DiggUpdate
 				// Adds WS_EX_LAYERED in mode 1. UpdateLayeredWindow in SelectBitmap needs this
 				// style on the window.
 				if (this.winMode==1)
-					cp.ExStyle |= 0x00080000;
+					cp.ExStyle |= APIHelp.WS_EX_LAYERED;
 				return cp;
 			}
 		}

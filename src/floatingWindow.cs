@@ -254,11 +254,11 @@ namespace DiggUpdate
 				blend.BlendFlags = 0;
 				blend.SourceConstantAlpha = (byte)inAlpha;
 				blend.AlphaFormat=APIHelp.AC_SRC_ALPHA;
-				// Flag 2 is ULW_ALPHA. The window takes its size and position from the bitmap and
-				// the Left/Top passed here, not from the Form.
+				// The window takes its size and position from the bitmap and the Left/Top passed
+				// here, not from the Form.
 				bool ret = APIHelp.UpdateLayeredWindow(Handle,hdcBits,ref point,
 				                                       ref sizeB, hMemBits,ref zeroPointBits, 
-				                                       0,ref blend, 2);
+				                                       0,ref blend, APIHelp.ULW_ALPHA);
 			}finally{
 				// The original object must be selected back into the memory DC before the bitmap
 				// is deleted, because a GDI object cannot be deleted while it is still selected.
@@ -274,9 +274,9 @@ namespace DiggUpdate
 		  get { 
 		    CreateParams cp = base.CreateParams;
 		    if(winMode==1){
-		    	// 0x00080000 is WS_EX_LAYERED. UpdateLayeredWindow in SelectBitmap only works on a
-		    	// window with this style, so mode 1 needs it set at creation.
-		    	cp.ExStyle |= 0x00080000;
+		    	// UpdateLayeredWindow in SelectBitmap only works on a window with this style, so
+		    	// mode 1 needs it set at creation.
+		    	cp.ExStyle |= APIHelp.WS_EX_LAYERED;
 		    }
 		    return cp;
 		  }

@@ -221,7 +221,7 @@ namespace DiggUpdate
                 if (windowMode == 1)
                 {
                     // WS_EX_LAYERED, which UpdateLayeredWindow requires.
-                    cp.ExStyle |= 0x00080000;
+                    cp.ExStyle |= APIHelp.WS_EX_LAYERED;
                 }
 				return cp;
 			}

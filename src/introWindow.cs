@@ -255,7 +255,7 @@ namespace DiggUpdate {
 			eveent emptye;
 			for(a=0;a<gcArray.Length;a++) {
 				emptye = new eveent();
-				emptye.typee = 1;
+				emptye.typee = eveent.msgtypeMouseClick;
 				emptye.mouseev = e;
 				gcArray[a].pumpMessage(emptye);
 				// Only one control may hold focus; every other control loses it and is flagged for

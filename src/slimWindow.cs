@@ -201,14 +201,12 @@ namespace DiggUpdate
 				APIHelp.Point pointSource = new APIHelp.Point(0, 0);
 				APIHelp.Point topPos = new APIHelp.Point(this.Left, this.Top);
 				APIHelp.BLENDFUNCTION blend = new APIHelp.BLENDFUNCTION();
-				blend.BlendOp = 0;
+				blend.BlendOp = APIHelp.AC_SRC_OVER;
                 blend.BlendFlags = 0;
 				blend.SourceConstantAlpha = (byte)inAlpha;
-				// AlphaFormat 1 means the bitmap carries per-pixel alpha. Flag 2 in the call below
-				// selects alpha blending.
-				blend.AlphaFormat = 1;
+				blend.AlphaFormat = APIHelp.AC_SRC_ALPHA;
 
-				APIHelp.UpdateLayeredWindow(Handle, screenDc, ref topPos, ref size, memDc, ref pointSource, 0, ref blend, 2);
+				APIHelp.UpdateLayeredWindow(Handle, screenDc, ref topPos, ref size, memDc, ref pointSource, 0, ref blend, APIHelp.ULW_ALPHA);
 			}
 			finally
 			{
@@ -232,7 +230,7 @@ namespace DiggUpdate
 				// The layered style is added only in mode 1. SelectBitmap fails on a window that
 				// lacks this style.
 				if (windowMode == 1)
-					cp.ExStyle |= 0x80000; // Turn on the layered window.
+					cp.ExStyle |= APIHelp.WS_EX_LAYERED; // Turn on the layered window.
 				return cp;
 			}
 		}
