@@ -54,20 +54,20 @@ namespace DiggUpdate {
 			xbutton = (Bitmap) Image.FromFile("images/xbutton.png");
 			
 			gcArray = new guiComponent[11];
-			gcArray[0] = (guiComponent) new guiCheckbox(64+deltax,439+deltay,progConf.shadowDisplayhpstories,mainWindowBitmap);
-			gcArray[1] = (guiComponent) new guiCheckbox(64+deltax,463+deltay,progConf.shadowDisplayfrienddiggs,mainWindowBitmap);
+			gcArray[0] = new guiCheckbox(64+deltax,439+deltay,progConf.shadowDisplayhpstories,mainWindowBitmap);
+			gcArray[1] = new guiCheckbox(64+deltax,463+deltay,progConf.shadowDisplayfrienddiggs,mainWindowBitmap);
 			// The four option positions form one column, 20 pixels apart.
-			gcArray[2] = (guiComponent) new guiOption(155+deltax,246+deltay,155+deltax,266+deltay,155+deltax,286+deltay,155+deltax,306+deltay,mainWindowBitmap,progConf.shadowWintype);
-			gcArray[3] = (guiComponent) new guiSlider(156+deltax,335+deltay,progConf.shadowOpeningspeed,mainWindowBitmap);
-			gcArray[4] = (guiComponent) new guiSlider(156+deltax,388+deltay,progConf.shadowTransparency,mainWindowBitmap);
+			gcArray[2] = new guiOption(155+deltax,246+deltay,155+deltax,266+deltay,155+deltax,286+deltay,155+deltax,306+deltay,mainWindowBitmap,progConf.shadowWintype);
+			gcArray[3] = new guiSlider(156+deltax,335+deltay,progConf.shadowOpeningspeed,mainWindowBitmap);
+			gcArray[4] = new guiSlider(156+deltax,388+deltay,progConf.shadowTransparency,mainWindowBitmap);
 			// Edit box arguments appear to be position, text, a text-allowed flag, maximum length,
 			// target bitmap and an input kind. The story counts take two characters and the
 			// refresh time three.
-			gcArray[5] = (guiComponent) new guiEditbox(300+deltax,52+deltay,progConf.shadowNumfpstories.ToString(),false,2,mainWindowBitmap,0);
-			gcArray[6] = (guiComponent) new guiEditbox(300+deltax,82+deltay,progConf.shadowNumFriendstories.ToString(),false,2,mainWindowBitmap,0);
-			gcArray[7] = (guiComponent) new guiEditbox(300+deltax,112+deltay,progConf.shadowRefreshtime.ToString(),false,3,mainWindowBitmap,0);
-			gcArray[8] = (guiComponent) new guiEditbox(134+deltax,487+deltay,progConf.shadowUsername,true,32,mainWindowBitmap,2);
-			gcArray[9] = (guiComponent) new guiCheckbox(139+deltax,156+deltay,progConf.shadowFadeSlimWindows,mainWindowBitmap);
+			gcArray[5] = new guiEditbox(300+deltax,52+deltay,progConf.shadowNumfpstories.ToString(),false,2,mainWindowBitmap,0);
+			gcArray[6] = new guiEditbox(300+deltax,82+deltay,progConf.shadowNumFriendstories.ToString(),false,2,mainWindowBitmap,0);
+			gcArray[7] = new guiEditbox(300+deltax,112+deltay,progConf.shadowRefreshtime.ToString(),false,3,mainWindowBitmap,0);
+			gcArray[8] = new guiEditbox(134+deltax,487+deltay,progConf.shadowUsername,true,32,mainWindowBitmap,2);
+			gcArray[9] = new guiCheckbox(139+deltax,156+deltay,progConf.shadowFadeSlimWindows,mainWindowBitmap);
 			
 
 			string db = (progConf.shadowFadeSpeed.ToString());
@@ -75,7 +75,7 @@ namespace DiggUpdate {
 			// saveConf parses it with the invariant culture.
 			db = db.Replace(',','.');
 
-			gcArray[10] = (guiComponent) new guiEditbox(245+deltax,179+deltay,db,false,4,mainWindowBitmap,1);
+			gcArray[10] = new guiEditbox(245+deltax,179+deltay,db,false,4,mainWindowBitmap,1);
 			
 			if(mode == 0) {
 				this.ShowInTaskbar = false;
@@ -150,7 +150,7 @@ namespace DiggUpdate {
 				APIHelp.BLENDFUNCTION blend = new APIHelp.BLENDFUNCTION();
 				blend.BlendOp = APIHelp.AC_SRC_OVER;
 				blend.BlendFlags = 0;
-				blend.SourceConstantAlpha = (byte) 255;
+				blend.SourceConstantAlpha = 255;
 				blend.AlphaFormat = APIHelp.AC_SRC_ALPHA;
 				APIHelp.UpdateLayeredWindow(Handle,screenDc,ref topPos,ref size,memDc,ref pointSource,0,ref blend,APIHelp.ULW_ALPHA);
 			} finally {
@@ -257,7 +257,7 @@ namespace DiggUpdate {
 		}
 
 		protected override void WndProc (ref Message message) {
-			if(message.Msg==(int)Msg.NCHITTEST) {
+			if(message.Msg==Msg.NCHITTEST) {
 				// LParam holds screen x in the low word and y in the high word, so here a is y and
 				// b is x. A point at 100,50 gives 50*65536+100. Coordinates left of or above the
 				// primary screen are negative and do not split cleanly this way.

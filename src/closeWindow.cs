@@ -54,9 +54,9 @@ namespace DiggUpdate
 				mainWindowBitmap = (Bitmap)Image.FromFile("images/slimWindow.png");
 
 			Graphics gr = System.Drawing.Graphics.FromImage(mainWindowBitmap);
-			Font ff = new Font("Arial", (float)15);
+			Font ff = new Font("Arial", 15);
 			SolidBrush bk = new SolidBrush(Color.FromArgb(255, 0,0,0));
-			gr.DrawString("Close all", ff, bk, (float)(118 + deltax), (float)(21 + deltay));
+			gr.DrawString("Close all", ff, bk, 118 + deltax, 21 + deltay);
 			bk.Dispose();
 			gr.Dispose();
 

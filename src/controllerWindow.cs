@@ -133,8 +133,7 @@ namespace DiggUpdate
 			}
 
 			// The path is relative to the working directory, like the images check above.
-			System.Drawing.Icon newIcon = new System.Drawing.Icon("images/diggoff.ico");
-			notifyIcon1.Icon = newIcon;
+			notifyIcon1.Icon = new System.Drawing.Icon("images/diggoff.ico");
 
 			mainMenu = new duMenu(isWindowsXP2000,homePageFeed,friendsFeed,this,ref programConfiguration,programName);
 			
@@ -634,8 +633,7 @@ namespace DiggUpdate
 			try {
 				
 				//get the channel title
-				string ch_title = doc.SelectSingleNode("/rss/channel/title").InnerText;
-				thef.feedTitle = ch_title;
+				thef.feedTitle = doc.SelectSingleNode("/rss/channel/title").InnerText;
 				
 				//get the channel element list
 				//notice the awkwardness to have to get this item

@@ -636,8 +636,7 @@ namespace DiggUpdate
 				// are used directly as list indices.
 				if (progConf.duDisplayhpstories && itemsel<this.progConf.duNumfpstories)
 				{
-					String arg=fpFeed.rsselList[itemsel].link;
-					openLink(arg);
+					openLink(fpFeed.rsselList[itemsel].link);
 					controller.menuOpen=false;
 					this.Hide();
 				}
@@ -651,16 +650,14 @@ namespace DiggUpdate
 							{	
 								// Friend indices are shifted down by the front-page count to index
 								// frFeed.
-								String arg=frFeed.rsselList[itemsel-this.progConf.duNumfpstories].link;
-								openLink(arg);
+								openLink(frFeed.rsselList[itemsel-this.progConf.duNumfpstories].link);
 								controller.menuOpen=false;
 								this.Hide();
 							}
 						}
 						else
 						{
-							String arg=frFeed.rsselList[itemsel].link;
-							openLink(arg);
+							openLink(frFeed.rsselList[itemsel].link);
 							controller.menuOpen=false;
 							this.Hide();
 						}

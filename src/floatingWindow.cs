@@ -256,7 +256,7 @@ namespace DiggUpdate
 				blend.AlphaFormat=APIHelp.AC_SRC_ALPHA;
 				// The window takes its size and position from the bitmap and the Left/Top passed
 				// here, not from the Form.
-				bool ret = APIHelp.UpdateLayeredWindow(Handle,hdcBits,ref point,
+				APIHelp.UpdateLayeredWindow(Handle,hdcBits,ref point,
 				                                       ref sizeB, hMemBits,ref zeroPointBits, 
 				                                       0,ref blend, APIHelp.ULW_ALPHA);
 			}finally{
@@ -327,8 +327,8 @@ namespace DiggUpdate
 			// Opening speed sets how fast the bounce damps and how long it may run. At speed 100
 			// the damping is 0.21 and the time limit is 1.9*(100*1.53/100) ≈ 2.91, which is about
 			// 291 ticks at 0.01 per tick.
-			float dampedVelocity=(float)(0.21f*theConf.duOpeningspeed/100.0f);
-			float timeToMove=(float)(1.9f*((200-theConf.duOpeningspeed)*1.53f/100.0f));
+			float dampedVelocity=0.21f*theConf.duOpeningspeed/100.0f;
+			float timeToMove=1.9f*((200-theConf.duOpeningspeed)*1.53f/100.0f);
 			int desty;
 			if(winMode==0){
 				desty=2;
@@ -482,35 +482,28 @@ namespace DiggUpdate
 			string s=cl.Substring(16);
 			int i=s.IndexOf("/");
 			if(i>0){
-				string r=s.Substring(0,i);
-				return r;
+				return s.Substring(0,i);
 			}
 			return "-";
 		}
 		void floatingWindow_MouseDown_1(object sender, MouseEventArgs e)
 		{
 			if(e.Button==MouseButtons.Left){
-				string x;
 				if((e.X>=100+deltax)&&(e.X<534+deltax)&&
 				   (e.Y>=40+deltay)&&(e.Y<60+deltay)&&currStory>=0){
 					//Title
-					x=diggFeed.rsselList[currStory].link;
-					openWebLink(x);
+					openWebLink(diggFeed.rsselList[currStory].link);
 				}
-				string x2;
 				if((e.X>=121+deltax)&&(e.X<206+deltax)&&
 				   (e.Y>=134+deltay)&&(e.Y<148+deltay)&&currStory>=0){
 					//comments
-					x2=diggFeed.rsselList[currStory].link;
-					openWebLink(x2);
+					openWebLink(diggFeed.rsselList[currStory].link);
 				}
-				string x3;
 				if((e.X>=210+deltax)&&(e.X<270+deltax)&&
 				   (e.Y>=134+deltay)&&(e.Y<148+deltay)&&currStory>=0){
 					//email
-					x3="mailto:?subject="+Uri.EscapeDataString(diggFeed.rsselList[currStory].title??"")+
-						"&body="+Uri.EscapeDataString(diggFeed.rsselList[currStory].link??"");
-					System.Diagnostics.Process.Start(x3);
+					System.Diagnostics.Process.Start("mailto:?subject="+Uri.EscapeDataString(diggFeed.rsselList[currStory].title??"")+
+						"&body="+Uri.EscapeDataString(diggFeed.rsselList[currStory].link??""));
 				}
 				string x4="";
 				if((e.X>=330+deltax)&&(e.X<416+deltax)&&
@@ -591,8 +584,7 @@ namespace DiggUpdate
 				if((e.X>=dox+deltax)&&(e.X<dox+51+deltax)&&
 				   (e.Y>=doy+deltay)&&(e.Y<doy+24+deltay)&&currStory>=0){
 					//diggit
-					string x5=diggFeed.rsselList[currStory].link;
-					openWebLink(x5);
+					openWebLink(diggFeed.rsselList[currStory].link);
 				}
 				
 			}

@@ -129,7 +129,6 @@ namespace DiggUpdate
             
 			RectangleF descripRect = new RectangleF(42+deltax, 24+deltay, 200, 64);
 
-			string message="";
 			string temp = theRssel.title;
 			// Titles over 24 characters become 24 characters plus "...", so a 30-character title
 			// shows as 27.
@@ -138,7 +137,7 @@ namespace DiggUpdate
 				temp = temp.Substring(0,24)+"...";
 			}
 			
-			message = theRssel.diggCount.ToString()+" Diggs: "+theRssel.description;
+			string message = theRssel.diggCount+" Diggs: "+theRssel.description;
 
 			g1.DrawString(temp,fnt,br,42+deltax,6+deltay);
 			g1.DrawString(message,fnt2,br,descripRect);

@@ -67,7 +67,7 @@ namespace DiggUpdate {
 			gcArray = new guiComponent[1];
 			// The four option positions share one row, 162 pixels apart; the option starts at the
 			// configured window type.
-			gcArray[0] = (guiComponent) new guiOption(15+deltax,176+deltay,176+deltax,176+deltay,338+deltax,176+deltay,500+deltax,176+deltay,mainWindowBitmap,progConf.duWintype);
+			gcArray[0] = new guiOption(15+deltax,176+deltay,176+deltax,176+deltay,338+deltax,176+deltay,500+deltax,176+deltay,mainWindowBitmap,progConf.duWintype);
 
 			if(mode == 0) {
 				
@@ -193,7 +193,7 @@ namespace DiggUpdate {
 				APIHelp.BLENDFUNCTION blend = new APIHelp.BLENDFUNCTION();
 				blend.BlendOp = APIHelp.AC_SRC_OVER;
 				blend.BlendFlags = 0;
-				blend.SourceConstantAlpha = (byte) 255;
+				blend.SourceConstantAlpha = 255;
 				blend.AlphaFormat = APIHelp.AC_SRC_ALPHA;
 				APIHelp.UpdateLayeredWindow(Handle,screenDc,ref topPos,ref size,memDc,ref pointSource,0,ref blend,APIHelp.ULW_ALPHA);
 			} finally {

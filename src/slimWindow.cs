@@ -146,16 +146,16 @@ namespace DiggUpdate
 			Graphics gr = System.Drawing.Graphics.FromImage(mainWindowBitmap);
 			Font ff, e1;
 			if(underlineTitle)
-				ff = new Font("Arial", (float)15, FontStyle.Underline);
+				ff = new Font("Arial", 15, FontStyle.Underline);
 			else
-				ff = new Font("Arial", (float)15);
-			e1 = new Font("Arial", (float)14, FontStyle.Bold);
+				ff = new Font("Arial", 15);
+			e1 = new Font("Arial", 14, FontStyle.Bold);
 			SolidBrush drawBrush2 = new SolidBrush(Color.FromArgb(255,0, 102, 204));
 			SolidBrush bk = new SolidBrush(Color.FromArgb(255, 0,0,0));
-			RectangleF rd = new RectangleF((float)(33 + deltax), (float)(23 + deltay), (float)56, (float)29);
+			RectangleF rd = new RectangleF(33 + deltax, 23 + deltay, 56, 29);
 			StringFormat str = new StringFormat();
 			str.Alignment = StringAlignment.Center;
-			gr.DrawString(title, ff, bk, (float)(118 + deltax), (float)(21 + deltay));
+			gr.DrawString(title, ff, bk, 118 + deltax, 21 + deltay);
 			gr.DrawString("+" + diggcount.ToString(), e1, bk, rd, str);
             if (bmNickImage != null)
             {
@@ -340,11 +340,10 @@ namespace DiggUpdate
 
 			if (e.X >= (118 + deltax) && e.X < (535 + deltax) && e.Y > (21 + deltay) && e.Y < (36 + deltay))
 			{
-				string lnx = rsel.link;
 				Uri linkUri;
 				// Only absolute http or https links are opened, so the story link cannot start
 				// another scheme or a local file.
-				if (Uri.TryCreate(lnx, UriKind.Absolute, out linkUri) &&
+				if (Uri.TryCreate(rsel.link, UriKind.Absolute, out linkUri) &&
 					(linkUri.Scheme == Uri.UriSchemeHttp || linkUri.Scheme == Uri.UriSchemeHttps))
 					System.Diagnostics.Process.Start(linkUri.AbsoluteUri);
 				return;
