@@ -258,15 +258,15 @@ namespace DiggUpdate {
 
 		protected override void WndProc (ref Message message) {
 			if(message.Msg==Msg.NCHITTEST) {
-				// LParam holds screen x in the low word and y in the high word, so here a is y and
-				// b is x. A point at 100,50 gives 50*65536+100. Coordinates left of or above the
-				// primary screen are negative and do not split cleanly this way.
-				int a = (int) message.LParam / 65536;
-				int b = (int) message.LParam & 65535;
+				// LParam holds screen x in the low word and y in the high word. A point at 100,50
+				// gives 50*65536+100. Coordinates left of or above the primary screen are negative
+				// and do not split cleanly this way.
+				int screenY = (int) message.LParam / 65536;
+				int screenX = (int) message.LParam & 65535;
 				int xx = this.Location.X;
 				int yy = this.Location.Y;
-				int dy=a-yy;
-				int dx=b-xx;
+				int dy=screenY-yy;
+				int dx=screenX-xx;
 				// The top 30 pixels right of the close area count as a caption, so dragging there
 				// moves the borderless window.
 				if((dy < 30+deltay)&&(dx > 30+deltax)) {
@@ -339,21 +339,21 @@ namespace DiggUpdate {
 		/// needed; a fade speed that is not a number reads as 0 too.
 		/// </summary>
 		private void saveConf() {
-			int a,b,c;
-			int.TryParse(gcArray[5].getValue(),out a);
-			int.TryParse(gcArray[6].getValue(),out b);
-			int.TryParse(gcArray[7].getValue(),out c);
+			int numfpstories,numfriendstories,refreshtime;
+			int.TryParse(gcArray[5].getValue(),out numfpstories);
+			int.TryParse(gcArray[6].getValue(),out numfriendstories);
+			int.TryParse(gcArray[7].getValue(),out refreshtime);
 
-			int d = Convert.ToInt32(gcArray[2].getValue());
-			int e = Convert.ToInt32(gcArray[3].getValue());
-			int f = Convert.ToInt32(gcArray[4].getValue());
+			int wintype = Convert.ToInt32(gcArray[2].getValue());
+			int openingspeed = Convert.ToInt32(gcArray[3].getValue());
+			int transparency = Convert.ToInt32(gcArray[4].getValue());
 
-			bool g = ((gcArray[0].getValue()=="true")?true:false);
-			bool h = ((gcArray[1].getValue()=="true")?true:false);
+			bool displayhpstories = ((gcArray[0].getValue()=="true")?true:false);
+			bool displayfrienddiggs = ((gcArray[1].getValue()=="true")?true:false);
 
-			string i = gcArray[8].getValue();
+			string username = gcArray[8].getValue();
 
-			bool j = ((gcArray[9].getValue()=="true")?true:false);
+			bool fadeSlimWindows = ((gcArray[9].getValue()=="true")?true:false);
 
 			string dbl = gcArray[10].getValue();
 			dbl = dbl.Replace(',','.');
@@ -363,11 +363,11 @@ namespace DiggUpdate {
 			
 			// When a section is enabled its story count is at least 1. The refresh time is always
 			// at least 1, so a 0 entry becomes 1.
-			if(g && a<1) { a=1; }
-			if(h && b<1) { b=1; }
-			if(c<1) { c=1; }
+			if(displayhpstories && numfpstories<1) { numfpstories=1; }
+			if(displayfrienddiggs && numfriendstories<1) { numfriendstories=1; }
+			if(refreshtime<1) { refreshtime=1; }
 
-			progConf.setConfiguration(a,b,c,d,e,f,g,h,i,j,fps);
+			progConf.setConfiguration(numfpstories,numfriendstories,refreshtime,wintype,openingspeed,transparency,displayhpstories,displayfrienddiggs,username,fadeSlimWindows,fps);
 		}
 
 		/// <summary>

@@ -338,12 +338,12 @@ namespace DiggUpdate
 					// characters plus "... ".
 					if (theTitle.Length>60) theTitle=theTitle.Substring(0,60)+"... ";
 					
-					string thetStoryn=theTitle+" ("+this.fpFeed.rsselList[i].diggCount+" diggs)";
+					string theStoryLine=theTitle+" ("+this.fpFeed.rsselList[i].diggCount+" diggs)";
 					
 					string theDesc=this.fpFeed.rsselList[i].description;
 					if (theDesc.Length>60) theDesc=theDesc.Substring(0,60)+" ...";
 					
-					g.DrawString(thetStoryn, drawFont, drawStoryColor, sideIconTextColumn,startstories+i*stepstories);
+					g.DrawString(theStoryLine, drawFont, drawStoryColor, sideIconTextColumn,startstories+i*stepstories);
 					g.DrawString(theDesc, drawFont_small,drawBrush_lightgray, sideIconTextColumn+6,startstories+i*stepstories+14);
 					
 					// The marker icon shows whether the item is flagged new.
@@ -394,12 +394,12 @@ namespace DiggUpdate
 					string theTitle=this.frFeed.rsselList[i].title;
 					if (theTitle.Length>60) theTitle=theTitle.Substring(0,60)+"... ";
 					
-					string thetStoryn=theTitle+" ("+this.frFeed.rsselList[i].diggCount+" diggs)";
+					string theStoryLine=theTitle+" ("+this.frFeed.rsselList[i].diggCount+" diggs)";
 					
 					string theDesc=this.frFeed.rsselList[i].description;
 					if (theDesc.Length>60) theDesc=theDesc.Substring(0,60)+" ...";
 					
-					g.DrawString(thetStoryn, drawFont, drawStoryColor, sideIconTextColumn,addstart+startstories+i*stepstories);
+					g.DrawString(theStoryLine, drawFont, drawStoryColor, sideIconTextColumn,addstart+startstories+i*stepstories);
 					g.DrawString(theDesc, drawFont_small,drawBrush_lightgray, sideIconTextColumn+6,addstart+startstories+i*stepstories+14);
 					
 					if (this.frFeed.rsselList[i].isNew==true)
@@ -560,7 +560,7 @@ namespace DiggUpdate
 
 		private void duMenu_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			int mx=e.Y;
+			int my=e.Y;
 			
 			int startstories=56+deltay;
 			
@@ -580,25 +580,25 @@ namespace DiggUpdate
 			int tstories=tr+tr2;
 			
 			// The pause/resume row spans y from 30 to 43, offset by deltay.
-			if (mx>=30+deltay && mx<44+deltay)
+			if (my>=30+deltay && my<44+deltay)
 			{
 				this.itemsel=99;
 				this.render();
 				return;
 			}
-			if (mx>=startmenu && mx<startmenu+stepmenu)
+			if (my>=startmenu && my<startmenu+stepmenu)
 			{
 				this.itemsel=96;
 				this.render();
 				return;
 			}
-			if (mx>=startmenu+stepmenu && mx<startmenu+stepmenu*2)
+			if (my>=startmenu+stepmenu && my<startmenu+stepmenu*2)
 			{
 				this.itemsel=97;
 				this.render();
 				return;
 			}
-			if (mx>=startmenu+stepmenu*2 && mx<startmenu+stepmenu*3)
+			if (my>=startmenu+stepmenu*2 && my<startmenu+stepmenu*3)
 			{
 				this.itemsel=98;
 				this.render();
@@ -609,7 +609,7 @@ namespace DiggUpdate
 				// Only the 12-px title line of a story responds to hover. Its description line
 				// does not. Friend stories sit 8 px lower, below the front-page block's gap.
 				int gap=(progConf.duDisplayhpstories && i>=tr)?8:0;
-				if (mx>=startstories+stepstories*i+gap && mx<startstories+stepstories*i+gap+12)
+				if (my>=startstories+stepstories*i+gap && my<startstories+stepstories*i+gap+12)
 				{
 					this.itemsel=i;
 					this.render();

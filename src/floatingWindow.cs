@@ -380,26 +380,26 @@ namespace DiggUpdate
 			if(timer1.Enabled||timer2.Enabled||currStory<0){
 				return;
 			}
-			bool a=false,b=false,c=false,d=false;
+			bool underlineTitle=false,underlineComments=false,underlineEmail=false,underlineCategory=false;
 			if((e.X>=100+deltax)&&(e.X<534+deltax)&&
 			   (e.Y>=40+deltay)&&(e.Y<60+deltay)){
 				//Title
-				a=true;
+				underlineTitle=true;
 			}
 			if((e.X>=121+deltax)&&(e.X<206+deltax)&&
 			   (e.Y>=134+deltay)&&(e.Y<148+deltay)){
 				//comments
-				b=true;
+				underlineComments=true;
 			}
 			if((e.X>=210+deltax)&&(e.X<270+deltax)&&
 			   (e.Y>=134+deltay)&&(e.Y<148+deltay)){
 				//email
-				c=true;
+				underlineEmail=true;
 			}
 			if((e.X>=330+deltax)&&(e.X<416+deltax)&&
 			   (e.Y>=134+deltay)&&(e.Y<148+deltay)){
 				//category
-				d=true;
+				underlineCategory=true;
 			}
 			// The story is redrawn with underlines for whichever link is hovered, then the arrow,
 			// close and diggit images are laid over it.
@@ -412,7 +412,7 @@ namespace DiggUpdate
 			              Convert.ToInt32(diggFeed.rsselList[currStory].commentCount),
 			              diggFeed.rsselList[currStory].category,
 			              Convert.ToInt32(diggFeed.rsselList[currStory].diggCount),
-			              255,a,b,c,d,diggFeed.rsselList[currStory].isByFriend);
+			              255,underlineTitle,underlineComments,underlineEmail,underlineCategory,diggFeed.rsselList[currStory].isByFriend);
 			}
 			if((e.X>=192+deltax)&&(e.X<207+deltax)&&
 			   (e.Y>=2+deltay)&&(e.Y<34+deltay)){
@@ -505,13 +505,12 @@ namespace DiggUpdate
 					System.Diagnostics.Process.Start("mailto:?subject="+Uri.EscapeDataString(diggFeed.rsselList[currStory].title??"")+
 						"&body="+Uri.EscapeDataString(diggFeed.rsselList[currStory].link??""));
 				}
-				string x4="";
 				if((e.X>=330+deltax)&&(e.X<416+deltax)&&
 				   (e.Y>=134+deltay)&&(e.Y<148+deltay)&&currStory>=0){
 					//category
-					x4=getCat(diggFeed.rsselList[currStory].link);
-					if(x4!="-"){
-						System.Diagnostics.Process.Start("http://digg.com/"+x4);
+					string category=getCat(diggFeed.rsselList[currStory].link);
+					if(category!="-"){
+						System.Diagnostics.Process.Start("http://digg.com/"+category);
 					}
 				}
 				

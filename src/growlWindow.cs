@@ -129,17 +129,17 @@ namespace DiggUpdate
             
 			RectangleF descripRect = new RectangleF(42+deltax, 24+deltay, 200, 64);
 
-			string temp = theRssel.title;
+			string title = theRssel.title;
 			// Titles over 24 characters become 24 characters plus "...", so a 30-character title
 			// shows as 27.
-			if (temp.Length>24)
+			if (title.Length>24)
 			{
-				temp = temp.Substring(0,24)+"...";
+				title = title.Substring(0,24)+"...";
 			}
 			
 			string message = theRssel.diggCount+" Diggs: "+theRssel.description;
 
-			g1.DrawString(temp,fnt,br,42+deltax,6+deltay);
+			g1.DrawString(title,fnt,br,42+deltax,6+deltay);
 			g1.DrawString(message,fnt2,br,descripRect);
 			g1.Dispose();
 			fnt.Dispose(); fnt2.Dispose(); br.Dispose();
