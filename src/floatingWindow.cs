@@ -403,7 +403,6 @@ namespace DiggUpdate
 			}
 			// The story is redrawn with underlines for whichever link is hovered, then the arrow,
 			// close and diggit images are laid over it.
-			if(currStory>=0){
 			drawDiggStory(currStory+1,diggFeed.rsselList.Length,
 			              diggFeed.rsselList[currStory].title,
 			              diggFeed.rsselList[currStory].submitterNick,
@@ -413,7 +412,6 @@ namespace DiggUpdate
 			              diggFeed.rsselList[currStory].category,
 			              Convert.ToInt32(diggFeed.rsselList[currStory].diggCount),
 			              255,underlineTitle,underlineComments,underlineEmail,underlineCategory,diggFeed.rsselList[currStory].isByFriend);
-			}
 			if((e.X>=192+deltax)&&(e.X<207+deltax)&&
 			   (e.Y>=2+deltay)&&(e.Y<34+deltay)){
 				//go right
