@@ -39,7 +39,9 @@ namespace DiggUpdate {
 
 			Graphics g = Graphics.FromImage(mainWindowBitmap);
 			SolidBrush br = new SolidBrush(Color.FromArgb(255,0,0,0));
-			g.DrawString(((controllerWindow) parForm).programName,new Font("Arial",14,FontStyle.Bold),br,40+deltax,60+deltay);
+			Font fnt = new Font("Arial",14,FontStyle.Bold);
+			g.DrawString(((controllerWindow) parForm).programName,fnt,br,40+deltax,60+deltay);
+			fnt.Dispose();
 			br.Dispose();
 			g.Dispose();
 

@@ -58,6 +58,7 @@ namespace DiggUpdate
 			SolidBrush bk = new SolidBrush(Color.FromArgb(255, 0,0,0));
 			gr.DrawString("Close all", ff, bk, 118 + deltax, 21 + deltay);
 			bk.Dispose();
+			ff.Dispose();
 			gr.Dispose();
 
 			sWin = swins;
